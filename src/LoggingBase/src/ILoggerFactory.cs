@@ -1,0 +1,7 @@
+namespace NationalInstruments.SystemLink.Logging
+{
+    public interface ILoggerFactory
+    {
+        ILogger Create();
+    }
+}

@@ -1,0 +1,8 @@
+namespace NationalInstruments.SystemLink.Logging
+{
+    public interface ILoggerOptions
+    {
+        LogLevel LogLevel { get; }
+        ILoggerMetadataStore MetadataStore { get; }
+    }
+}
