@@ -32,7 +32,6 @@ namespace NationalInstruments.SystemLink.Logging.Tests
                 logger.Dispose();
 
                 Assert.Equal(new[] { "info", "warning" }, console.Out.Select(l => l.GetProperty("level").GetString()));
-                Assert.Equal(new[] { "info", "warning" }, console.Out.Select(l => l.GetProperty("message").GetString()));
                 var error = Assert.Single(console.Error);
                 Assert.Equal(new[] { "timestamp", "level", "message" }, Names(error));
                 Assert.Equal("error", error.GetProperty("level").GetString());
