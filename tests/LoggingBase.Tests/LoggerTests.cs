@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
@@ -81,6 +82,8 @@ namespace NationalInstruments.SystemLink.Logging.Tests
                 });
                 logger.LogInfo("simple", "just a string");
                 logger.LogInfo("cyclic", new Node());
+                logger.LogInfo("list", new List<int> { 1, 2 });
+                logger.LogInfo("nested list", new { Items = new List<int> { 1, 2 } });
                 logger.Dispose();
 
                 var lines = console.Out;
@@ -99,6 +102,8 @@ namespace NationalInstruments.SystemLink.Logging.Tests
                 }
                 Assert.Equal("...", next.GetString());
                 Assert.Equal(9, depth);
+                Assert.Equal(2, lines[3].GetProperty("count").GetInt32());
+                Assert.Equal(2, lines[4].GetProperty("items").GetProperty("count").GetInt32());
             }
         }
 

@@ -64,7 +64,7 @@ namespace NationalInstruments.SystemLink.Logging
 
             if (!IsSimpleType(type))
             {
-                var properties = type?.GetProperties();
+                var properties = type?.GetProperties().Where(p => p.GetIndexParameters().Length == 0);
                 foreach (var prop in properties ?? Enumerable.Empty<PropertyInfo>())
                     result[prop.Name] = prop.GetValue(logEntry.Metadata);
             }
@@ -133,7 +133,7 @@ namespace NationalInstruments.SystemLink.Logging
             else
             {
                 writer.WriteStartObject();
-                var properties = type.GetProperties();
+                var properties = type.GetProperties().Where(p => p.GetIndexParameters().Length == 0);
                 foreach (var property in properties)
                 {
                     var value = property.GetValue(metadata);
