@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,6 +15,27 @@ namespace NationalInstruments.SystemLink.Logging.Tests
         private class Node
         {
             public Node Next => this;
+        }
+
+        // Holds every line written to it until the gate opens.
+        private class HeldWriter : TextWriter
+        {
+            private readonly ManualResetEventSlim _gate;
+            private readonly TextWriter _inner;
+
+            public HeldWriter(ManualResetEventSlim gate, TextWriter inner)
+            {
+                _gate = gate;
+                _inner = inner;
+            }
+
+            public override Encoding Encoding => _inner.Encoding;
+
+            public override void WriteLine(string value)
+            {
+                _gate.Wait();
+                _inner.WriteLine(value);
+            }
         }
 
         private static string[] Names(JsonElement line)
@@ -192,16 +215,25 @@ namespace NationalInstruments.SystemLink.Logging.Tests
         public void Dispose_FlushesQueue_AndLaterEntriesAreStillWritten()
         {
             using (var console = new ConsoleCapture())
+            using (var gate = new ManualResetEventSlim())
             {
+                Console.SetOut(new HeldWriter(gate, Console.Out));
                 var logger = new Logger(new LoggerOptionsBuilder().Build());
-                for (int i = 0; i < 500; i++)
+                // More entries than the queue holds while the writer is held: none may be lost.
+                var logging = Task.Run(() =>
                 {
-                    logger.LogInfo(i.ToString());
-                }
+                    for (int i = 0; i < 1100; i++)
+                    {
+                        logger.LogInfo(i.ToString());
+                    }
+                });
+                logging.Wait(500);
+                gate.Set();
+                logging.Wait();
                 logger.Dispose();
                 logger.LogInfo("after");
 
-                var expected = Enumerable.Range(0, 500).Select(i => i.ToString()).Append("after");
+                var expected = Enumerable.Range(0, 1100).Select(i => i.ToString()).Append("after");
                 Assert.Equal(expected, console.Out.Select(l => l.GetProperty("message").GetString()));
             }
         }

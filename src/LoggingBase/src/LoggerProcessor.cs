@@ -40,7 +40,7 @@ namespace NationalInstruments.SystemLink.Logging
                 {
                     try
                     {
-                        _queue.TryAdd(logEntry);
+                        _queue.Add(logEntry);
                         return;
                     }
                     catch (InvalidOperationException) { }
