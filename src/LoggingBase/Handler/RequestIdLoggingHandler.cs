@@ -9,7 +9,7 @@ namespace NationalInstruments.SystemLink.Logging.Handler
     public class RequestIdLoggingHandler : DelegatingHandler
     {
         private const string RequestIdKey = "requestId";
-        private const string _header = "X-REQUEST-ID";
+        private const string RequestIdHeader = "X-REQUEST-ID";
 
         private ILogger _logger;
 
@@ -23,7 +23,7 @@ namespace NationalInstruments.SystemLink.Logging.Handler
         {
             // our http client will pass on an existing request id header if one exists
             string requestId = Guid.NewGuid().ToString();
-            if (request.Headers.TryGetValues(_header, out var headerVals) && headerVals.Any())
+            if (request.Headers.TryGetValues(RequestIdHeader, out var headerVals) && headerVals.Any())
             {
                 requestId = headerVals.First();
             }
