@@ -7,10 +7,10 @@ namespace NationalInstruments.SystemLink.Logging
 {
     internal class LoggerProcessor : IDisposable
     {
-        private static readonly JsonSerializerOptions _serializerSettings;
+        private static readonly JsonSerializerOptions _serializerOptions;
         static LoggerProcessor()
         {
-            _serializerSettings = new JsonSerializerOptions
+            _serializerOptions = new JsonSerializerOptions
             {
                 PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
                 Converters = { new LogEntryJsonConverter() },
@@ -53,7 +53,7 @@ namespace NationalInstruments.SystemLink.Logging
         private void WriteLog(LogEntry logEntry)
         {
             var textWriter = logEntry.LogLevel == LogLevel.Error ? Console.Error : Console.Out;
-            string textEncoded = JsonSerializer.Serialize(logEntry, _serializerSettings);
+            string textEncoded = JsonSerializer.Serialize(logEntry, _serializerOptions);
             textWriter.WriteLine(textEncoded);
         }
 
@@ -61,9 +61,9 @@ namespace NationalInstruments.SystemLink.Logging
         {
             try
             {
-                foreach (LogEntry message in _queue.GetConsumingEnumerable())
+                foreach (LogEntry logEntry in _queue.GetConsumingEnumerable())
                 {
-                    WriteLog(message);
+                    WriteLog(logEntry);
                 }
             }
             catch
