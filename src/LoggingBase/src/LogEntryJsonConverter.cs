@@ -83,7 +83,7 @@ namespace NationalInstruments.SystemLink.Logging
         {
             if (metadata == null) return;
 
-            if ((writer.CurrentDepth >= MaxDepth))
+            if (writer.CurrentDepth >= MaxDepth)
             {
                 // Most serializers don't handle recursive / self-referencing types well, and can
                 // end up breaking our logging. To guard against this, write a "..." placeholder

@@ -42,7 +42,7 @@ namespace NationalInstruments.SystemLink.Logging
             WriteLog(LogLevel.Info, name, value, dimensions, true);
         }
 
-        private void WriteLog(LogLevel logLevel, string message, Object value, object metadata, bool isMetric)
+        private void WriteLog(LogLevel logLevel, string message, object value, object metadata, bool isMetric)
         {
             if (ShouldWriteLog(logLevel))
             {
